@@ -62,7 +62,7 @@ namespace DalteZo.Service.Method
                 string ResultText = string.Empty;
                 while (ResultText.Length < Length)
                 {
-                    int ChoiceChar = NextRandom(Random, 0, Chars.Length - 1);
+                    int ChoiceChar = NextRandom(Random, 0, Chars.Length);
                     ResultText += Chars[ChoiceChar];
                 }
                 return ResultText;
