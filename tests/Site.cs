@@ -9,7 +9,7 @@ using Xunit;
 namespace DalteZo.Service.Method.Tests
 {
     /// <summary>
-    /// The ASP.NET host's part: an application over a temporary site folder, in which a job runs inside one request
+    /// The ASP.NET host's part: an application over the folder Site beside the test assemblies, in which a job runs inside one request
     /// </summary>
     public class Site : MarshalByRefObject
     {
@@ -51,6 +51,9 @@ namespace DalteZo.Service.Method.Tests
             }
         }
 
+        /// <summary>
+        /// In the site's domain: sets HttpContext.Current for one request and runs Job in it
+        /// </summary>
         public object Request(Delegate Job, string Via, string ForwardedFor)
         {
             HttpContext.Current = new HttpContext(new ProxiedRequest(Via, ForwardedFor));
