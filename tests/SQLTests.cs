@@ -19,7 +19,7 @@ namespace DalteZo.Service.Method.Tests
         /// </summary>
         private static string Describe(SqlParameter[] Parameters)
         {
-            return Parameters == null ? null : string.Join(";", Parameters.Select(Parameter => Parameter.ParameterName + "=" +
+            return string.Join(";", Parameters.Select(Parameter => Parameter.ParameterName + "=" +
                 (Parameter.Value is DataTable Table ? Table.TableName + " " + Table.Rows.Count + " rows" : Parameter.Value ?? "null")));
         }
 
