@@ -21,8 +21,9 @@ namespace DalteZo.Service.Method.Tests
         private static readonly Lazy<Site> Host = new Lazy<Site>(() =>
         {
             Directory.CreateDirectory(Path.Combine(Folder, "bin"));
-            foreach (string File in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.dll"))
-                System.IO.File.Copy(File, Path.Combine(Folder, "bin", Path.GetFileName(File)), true);
+            foreach (string Pattern in new[] { "*.dll", "*.exe" })
+                foreach (string File in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, Pattern))
+                    System.IO.File.Copy(File, Path.Combine(Folder, "bin", Path.GetFileName(File)), true);
             return (Site)ApplicationHost.CreateApplicationHost(typeof(Site), "/", Folder);
         });
 
