@@ -60,12 +60,11 @@ namespace Stubs.SqlServer
                 {
                     for (byte[] Message; (Message = Receive(Stream)) != null;)
                     {
-                        BinaryReader Reader = new BinaryReader(new MemoryStream(Message, 1, Message.Length - 1));
                         if (Message[0] == 0x12)
                             Send(Stream, new byte[] { 0, 0, 26, 0, 6, 1, 0, 32, 0, 1, 2, 0, 33, 0, 1, 3, 0, 34, 0, 0, 4, 0, 34, 0, 1, 0xFF,
                                 16, 0, 0, 0, 0, 0, 2, 0, 0 });
                         else
-                            Send(Stream, Message[0] == 0x10 ? LoginAnswer() : Message[0] == 0x03 ? Answer(Reader) : Done(0xFD, 0, 0));
+                            Send(Stream, Message[0] == 0x10 ? LoginAnswer() : Message[0] == 0x03 ? Answer(Message) : Done(0xFD, 0, 0));
                     }
                 }
                 catch (Exception Exception)
@@ -105,7 +104,7 @@ namespace Stubs.SqlServer
         /// </summary>
         private static void Send(Stream Stream, byte[] Body)
         {
-            for (int Offset = 0, Id = 1; Offset == 0 || Offset < Body.Length; Id++)
+            for (int Offset = 0, Id = 1; ; Id++)
             {
                 int Count = Math.Min(4088, Body.Length - Offset);
                 bool Last = Offset + Count == Body.Length;
@@ -141,10 +140,11 @@ namespace Stubs.SqlServer
         }
 
         /// <summary>
-        /// Reads one stored-procedure call and answers it with its name and parameters
+        /// Reads one stored-procedure call (the message after its type byte) and answers it with its name and parameters
         /// </summary>
-        private static byte[] Answer(BinaryReader Reader)
+        private static byte[] Answer(byte[] Message)
         {
+            BinaryReader Reader = new BinaryReader(new MemoryStream(Message, 1, Message.Length - 1));
             Reader.BaseStream.Position = Reader.ReadUInt32();
             List<string> Names = new List<string> { "Procedure" };
             List<string> Values = new List<string> { ReadText(Reader, Reader.ReadUInt16()) };
