@@ -19,6 +19,7 @@ namespace DalteZo.Service.Method
             if (string.IsNullOrEmpty(Text)) return null;
             MD5CryptoServiceProvider MD5 = new MD5CryptoServiceProvider();
             byte[] data = MD5.ComputeHash(Encoding.UTF8.GetBytes(Text));
+            MD5.Dispose();
             StringBuilder Builder = new StringBuilder();
             for (int i = 0; i < data.Length; i++)
             {
@@ -51,6 +52,7 @@ namespace DalteZo.Service.Method
             if (Data == null) return null;
             MD5CryptoServiceProvider MD5 = new MD5CryptoServiceProvider();
             byte[] data = MD5.ComputeHash(Data);
+            MD5.Dispose();
             StringBuilder Builder = new StringBuilder();
             for (int i = 0; i < data.Length; i++)
             {

@@ -21,7 +21,7 @@ namespace DalteZo.Service.Method
                     byte Type = (byte)Rule.Rows[i]["Type"];
                     string[] Parameter = Rule.Rows[i]["Parameter"].ToString().Split(',');
                     DataRow[] row = null;
-                    if (Data.Tables["Basic"].Rows.Count > 0)
+                    if (Data.Tables.Contains("Basic") && Data.Tables["Basic"].Rows.Count > 0)
                         row = Data.Tables["Basic"].Select("Name='" + Rule.Rows[i]["Name"].ToString() + "'");
                     if (Type >= 1 && Type <= 255)
                     {
@@ -71,7 +71,7 @@ namespace DalteZo.Service.Method
                             {
                                 if (Convert.ToBoolean(Convert.ToByte(Parameter[3])))
                                 {
-                                    if (row.Length != 1)
+                                    if (row == null || row.Length != 1)
                                         return false;
                                     if (string.IsNullOrEmpty(row[0]["Value"].ToString()))
                                     {
@@ -350,7 +350,7 @@ namespace DalteZo.Service.Method
         public static bool Decimal(string Text, decimal MinValue, decimal MaxValue, byte DecimalLength)
         {
             if (!string.IsNullOrEmpty(Text) && MaxValue >= MinValue && DecimalLength <= 9 &&
-                (new Regex(@"^((\-|)([0-9]+\d*)|([0-9]+\d*\.\d{0,"
+                (new Regex(@"^(\-|)(([0-9]+\d*)|([0-9]+\d*\.\d{0,"
                            + DecimalLength + @"}))$")).IsMatch(Text) && Convert.ToDecimal(Text) >= MinValue &&
                 Convert.ToDecimal(Text) <= MaxValue)
                 return true;
@@ -368,7 +368,7 @@ namespace DalteZo.Service.Method
         {
             if (!string.IsNullOrEmpty(Text) &&
                 (new Regex(@"^(19[0-9]{2}|20[0-9]{2})-((0[1-9]|1[0-2])-(0[1-9]|1[0-9]|2[0-8])|(0[13-9]|1[0-2])-(29|"
-                           + @"30)|(0[13578]|1[02])-31)|(02-29)").IsMatch(Text)) &&
+                           + @"30)|(0[13578]|1[02])-31|(02-29))$").IsMatch(Text)) &&
                 DateTime.TryParse(Text, out DateTime CurrentDate) && CurrentDate.CompareTo(MinDate) >= 0 && CurrentDate.CompareTo(MaxDate) <= 0)
                 return true;
             return false;
@@ -381,7 +381,7 @@ namespace DalteZo.Service.Method
         /// <returns></returns>
         public static bool IdCard(string Text)
         {
-            if (!string.IsNullOrEmpty(Text) && (new Regex(@"^[1-9]\d{5}[1-9]\d{3}((0\d)|(1[0-2]))(([0|1|2]\d)|3[0-1])\d{3}([0-9]|X)$")).IsMatch(Text))
+            if (!string.IsNullOrEmpty(Text) && (new Regex(@"^[1-9]\d{5}[1-9]\d{3}((0[1-9])|(1[0-2]))((0[1-9])|([12]\d)|3[0-1])\d{3}([0-9]|X)$")).IsMatch(Text))
                 return true;
             return false;
         }

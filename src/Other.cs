@@ -13,8 +13,9 @@ namespace DalteZo.Service.Method
         /// <returns></returns>
         public static string GetRequestIP()
         {
-            if (HttpContext.Current.Request.ServerVariables["HTTP_VIA"] != null)
-                return HttpContext.Current.Request.ServerVariables["HTTP_X_FORWARDED_FOR"]; //获取代理转发的客户端IP
+            string ForwardedFor = HttpContext.Current.Request.ServerVariables["HTTP_X_FORWARDED_FOR"];
+            if (HttpContext.Current.Request.ServerVariables["HTTP_VIA"] != null && ForwardedFor != null && HttpContext.Current.Request.IsLocal)
+                return ForwardedFor.Substring(ForwardedFor.LastIndexOf(',') + 1).Trim(); //获取本机代理转发的客户端IP（代理追加的最后一项）
             return HttpContext.Current.Request.ServerVariables["REMOTE_ADDR"]; //获取直连客户端IP
         }
 
@@ -85,6 +86,8 @@ namespace DalteZo.Service.Method
             return (int)(MinValue + BitConverter.ToUInt32(Buffer, 0) % Range);
         }
 
+        private static readonly object LogLock = new object();
+
         /// <summary>
         /// 记录异常信息
         /// </summary>
@@ -97,7 +100,8 @@ namespace DalteZo.Service.Method
                              "异常信息：" + Exception.Message + Environment.NewLine +
                              "异常堆栈：" + Environment.NewLine + Exception.StackTrace + Environment.NewLine +
                              Environment.NewLine;
-            File.AppendAllText(HttpContext.Current.Server.MapPath("/Exception.Log"), message);
+            lock (LogLock)
+                File.AppendAllText(HttpContext.Current.Server.MapPath("/Exception.Log"), message);
         }
     }
 }

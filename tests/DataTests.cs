@@ -61,10 +61,10 @@ namespace DalteZo.Service.Method.Tests
         }
 
         [Fact]
-        public void CheckOfARequestWithoutBasicIsLoggedAndFails()
+        public void CheckOfARequestWithoutBasicPassesItsTablesAndRefusesABasicValue()
         {
-            string Logged = Site.Logged(() => Assert.False(Check(@"{""Items"":[{""Id"":1}]}", new object[] { (byte)201, "Items", "0,0,0,0", false })));
-            Assert.Contains("System.NullReferenceException", Logged);
+            Assert.True(Check(@"{""Items"":[{""Id"":1}]}", new object[] { (byte)201, "Items", "0,0,0,0", false }));
+            Assert.Empty(Site.Logged(() => Assert.False(Check(@"{""Items"":[{""Id"":1}]}", new object[] { (byte)201, "UserName", "0,0,0,1", false }))));
         }
 
         [Fact]
@@ -93,6 +93,7 @@ namespace DalteZo.Service.Method.Tests
             Assert.False(Data.Hex("1a2f", 1, 4));
             Assert.True(Data.Decimal("12.34", 0, 100, 2));
             Assert.True(Data.Decimal("-5", -10, 100, 0));
+            Assert.True(Data.Decimal("-2.5", -10, 100, 1));
             Assert.False(Data.Decimal("12.345", 0, 100, 2));
             Assert.False(Data.Decimal("101", 0, 100, 2));
             Assert.True(Data.Date("2000-02-29", new DateTime(2000, 1, 1), new DateTime(2000, 12, 31)));

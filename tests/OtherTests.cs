@@ -33,11 +33,13 @@ namespace DalteZo.Service.Method.Tests
         }
 
         [Fact]
-        public void GetRequestIPGivesTheCallerOrTheForwardedAddressBehindAProxy()
+        public void GetRequestIPGivesTheCallerOrTheAddressThatALocalProxyForwarded()
         {
             Assert.Equal("127.0.0.1", Site.Run(() => Other.GetRequestIP()));
             Assert.Equal("127.0.0.1", Site.Run(() => Other.GetRequestIP(), null, "192.0.2.15"));
             Assert.Equal("192.0.2.15", Site.Run(() => Other.GetRequestIP(), "1.1 proxy", "192.0.2.15"));
+            Assert.Equal("192.0.2.15", Site.Run(() => Other.GetRequestIP(), "1.1 proxy", "203.0.113.7, 192.0.2.15"));
+            Assert.Equal("198.51.100.4", Site.Run(() => Other.GetRequestIP(), "1.1 proxy", "203.0.113.7", "198.51.100.4"));
         }
 
         [Fact]

@@ -28,12 +28,12 @@ namespace DalteZo.Service.Method.Tests
         });
 
         /// <summary>
-        /// Runs Job inside a request from 127.0.0.1, which came through a proxy when Via is given;
+        /// Runs Job inside a request from RemoteAddress, which came through a proxy when Via is given;
         /// Job crosses into the site's domain, so it captures no local
         /// </summary>
-        public static T Run<T>(Func<T> Job, string Via = null, string ForwardedFor = null)
+        public static T Run<T>(Func<T> Job, string Via = null, string ForwardedFor = null, string RemoteAddress = "127.0.0.1")
         {
-            return (T)Host.Value.Request(Job, Via, ForwardedFor);
+            return (T)Host.Value.Request(Job, Via, ForwardedFor, RemoteAddress);
         }
 
         /// <summary>
@@ -43,7 +43,7 @@ namespace DalteZo.Service.Method.Tests
         {
             string Log = Path.Combine(Folder, "Exception.Log");
             long Before = File.Exists(Log) ? new FileInfo(Log).Length : 0;
-            Host.Value.Request(Job, null, null);
+            Host.Value.Request(Job, null, null, "127.0.0.1");
             if (!File.Exists(Log)) return string.Empty;
             using (StreamReader Reader = new StreamReader(Log))
             {
@@ -55,9 +55,9 @@ namespace DalteZo.Service.Method.Tests
         /// <summary>
         /// In the site's domain: sets HttpContext.Current for one request and runs Job in it
         /// </summary>
-        public object Request(Delegate Job, string Via, string ForwardedFor)
+        public object Request(Delegate Job, string Via, string ForwardedFor, string RemoteAddress)
         {
-            HttpContext.Current = new HttpContext(new ProxiedRequest(Via, ForwardedFor));
+            HttpContext.Current = new HttpContext(new ProxiedRequest(Via, ForwardedFor, RemoteAddress));
             try
             {
                 return Job.DynamicInvoke();
@@ -77,11 +77,18 @@ namespace DalteZo.Service.Method.Tests
         {
             private readonly string Via;
             private readonly string ForwardedFor;
+            private readonly string RemoteAddress;
 
-            public ProxiedRequest(string Via, string ForwardedFor) : base("Default.aspx", string.Empty, TextWriter.Null)
+            public ProxiedRequest(string Via, string ForwardedFor, string RemoteAddress) : base("Default.aspx", string.Empty, TextWriter.Null)
             {
                 this.Via = Via;
                 this.ForwardedFor = ForwardedFor;
+                this.RemoteAddress = RemoteAddress;
+            }
+
+            public override string GetRemoteAddress()
+            {
+                return RemoteAddress;
             }
 
             public override string GetKnownRequestHeader(int Index)
