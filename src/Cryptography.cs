@@ -96,9 +96,9 @@ namespace DalteZo.Service.Method
                 };
                 byte[] Data = Encoding.UTF8.GetBytes(Text);
                 ICryptoTransform Transform = Rijndael.CreateEncryptor();
-                byte[] DataReslut = Transform.TransformFinalBlock(Data, 0, Data.Length);
+                byte[] DataResult = Transform.TransformFinalBlock(Data, 0, Data.Length);
                 Transform.Dispose();
-                return Convert.ToBase64String(DataReslut, 0, DataReslut.Length);
+                return Convert.ToBase64String(DataResult, 0, DataResult.Length);
             }
             catch (Exception Exception)
             {
@@ -127,9 +127,9 @@ namespace DalteZo.Service.Method
                 };
                 byte[] Data = Convert.FromBase64String(Text);
                 ICryptoTransform Transform = Rijndael.CreateDecryptor();
-                byte[] DataReslut = Transform.TransformFinalBlock(Data, 0, Data.Length);
+                byte[] DataResult = Transform.TransformFinalBlock(Data, 0, Data.Length);
                 Transform.Dispose();
-                return Encoding.UTF8.GetString(DataReslut);
+                return Encoding.UTF8.GetString(DataResult);
             }
             catch (Exception Exception)
             {
@@ -149,17 +149,17 @@ namespace DalteZo.Service.Method
         {
             try
             {
-                RijndaelManaged rijndael = new RijndaelManaged
+                RijndaelManaged Rijndael = new RijndaelManaged
                 {
                     Key = Encoding.UTF8.GetBytes(Key),
                     IV = Encoding.UTF8.GetBytes(IV),
                     Mode = CipherMode.CBC,
                     Padding = PaddingMode.PKCS7
                 };
-                ICryptoTransform Transform = rijndael.CreateEncryptor();
-                byte[] DataReslut = Transform.TransformFinalBlock(Data, 0, Data.Length);
+                ICryptoTransform Transform = Rijndael.CreateEncryptor();
+                byte[] DataResult = Transform.TransformFinalBlock(Data, 0, Data.Length);
                 Transform.Dispose();
-                return DataReslut;
+                return DataResult;
             }
             catch (Exception Exception)
             {
@@ -179,17 +179,17 @@ namespace DalteZo.Service.Method
         {
             try
             {
-                RijndaelManaged rijndael = new RijndaelManaged
+                RijndaelManaged Rijndael = new RijndaelManaged
                 {
                     Key = Encoding.UTF8.GetBytes(Key),
                     IV = Encoding.UTF8.GetBytes(IV),
                     Mode = CipherMode.CBC,
                     Padding = PaddingMode.PKCS7
                 };
-                ICryptoTransform Transform = rijndael.CreateDecryptor();
-                byte[] DataReslut = Transform.TransformFinalBlock(Data, 0, Data.Length);
+                ICryptoTransform Transform = Rijndael.CreateDecryptor();
+                byte[] DataResult = Transform.TransformFinalBlock(Data, 0, Data.Length);
                 Transform.Dispose();
-                return DataReslut;
+                return DataResult;
             }
             catch (Exception Exception)
             {
