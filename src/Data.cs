@@ -212,8 +212,7 @@ namespace DalteZo.Service.Method
         {
             if (!string.IsNullOrEmpty(Text) && MaxLength >= MinLength)
             {
-                int TextLength = Text.Length;
-                if (TextLength >= MinLength && TextLength <= MaxLength) return true;
+                if (Text.Length >= MinLength && Text.Length <= MaxLength) return true;
             }
             return false;
         }

@@ -63,8 +63,7 @@ namespace DalteZo.Service.Method
                 string ResultText = string.Empty;
                 while (ResultText.Length < Length)
                 {
-                    int ChoiceChar = NextRandom(Random, 0, Chars.Length);
-                    ResultText += Chars[ChoiceChar];
+                    ResultText += Chars[NextRandom(Random, 0, Chars.Length)];
                 }
                 return ResultText;
             }
